@@ -1,0 +1,34 @@
+using Melmedex.Core.DataModel;
+using Melmedex.Core.DataModel.ProjectSystem;
+using Melmedex.Core.Util;
+using System.CodeDom.Compiler;
+
+namespace Melmedex.Modeling.Core.Queries
+{
+    [GeneratedCode("Melmedex.Core.CodeGeneration", "0.0")]
+    public class GetMappedLocationReferencesQueryEntityReader
+    {
+        public const string TypeString = "GetMappedLocationReferencesQuery";
+        protected readonly DataReference _entity;
+        private readonly IReadDataModel _project;
+        public GetMappedLocationReferencesQueryEntityReader(DataReference entityReference, IReadDataModel project)
+        {
+            if (entityReference.Type != TypeString)
+            {
+                throw new System.ArgumentException("entityReference", "Expected entity of type GetMappedLocationReferencesQuery, got " + entityReference.DataIdentifier.ToString());
+            }
+            _entity = entityReference;
+            _project = project;
+        }
+    }
+
+    [GeneratedCode("Melmedex.Core.CodeGeneration", "0.0")]
+    public class GetMappedLocationReferencesQueryEntityWriter : GetMappedLocationReferencesQueryEntityReader
+    {
+        private readonly Project _project;
+        public GetMappedLocationReferencesQueryEntityWriter(DataReference entityReference, Project project) : base(entityReference, project)
+        {
+            _project = project;
+        }
+    }
+}

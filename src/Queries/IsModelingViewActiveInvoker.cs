@@ -1,0 +1,44 @@
+using Melmedex.Core.Commands;
+using System.CodeDom.Compiler;
+
+namespace Melmedex.Modeling.Core.Queries
+{
+    [GeneratedCode("Melmedex.Core.CodeGeneration", "0.0")]
+    public class IsModelingViewActiveInvoker
+    {
+        public static Output<bool> InvokeAsync(IQueryContext context)
+        {
+        var _____query___ = Create();
+        Output<bool>
+            IsActive_output 
+         = new Output<bool>();_____query___.SetIsActive(IsActive_output);
+            context.InvokeAsync(Name, _____query___._args);
+            return IsActive_output;
+        }
+
+        public static bool InvokeAndWait(IQueryContext context)
+        {
+        var _____query___ = Create();
+        Output<bool>
+            IsActive_output 
+         = new Output<bool>();_____query___.SetIsActive(IsActive_output);
+            context.InvokeAsync(Name, _____query___._args).Wait();
+            return IsActive_output.Get();
+        }
+
+        public static IsModelingViewActiveInvoker Create()
+        {
+            return new IsModelingViewActiveInvoker();
+        }
+
+        public IsModelingViewActiveInvoker SetIsActive(Output<bool> IsActive)
+        {
+            _args["IsActive"] = IsActive;
+            return this;
+        }
+
+        private ArgumentDictionary _args = new ArgumentDictionary();
+
+        public static string Name = "IsModelingViewActive";
+    }
+}

@@ -6,7 +6,6 @@ using Melmedex.Addins.Infrastructure.Events;
 using Melmedex.Core.Addins;
 using Melmedex.Core.Commands;
 using Melmedex.Core.Commands.Standard;
-using Melmedex.Core.DataModel;
 using Melmedex.Core.DataModel.DataObjects;
 using Melmedex.Core.DataModel.ProjectSystem;
 using Melmedex.Core.Events;
@@ -17,13 +16,10 @@ using Melmedex.Core.Scripting;
 using Melmedex.Modeling.Core.Journaling;
 using Melmedex.Modeling.Modeling.Schematic;
 using Melmedex.Study.Core;
-using Melmedex.Study.Core.ExtensionMethods;
 using Melmedex.Study.Services.Controls.Modeling;
 using Melmedex.Study.Services.Tasks.Modeling;
-using Melmedex.UI;
 using Melmedex.UI.Interfaces;
 using Ans.Common.Utilities;
-using AIM = Melmedex.Core.IExecutionContext;
 
 namespace Melmedex.Modeling.Core
 {

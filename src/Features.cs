@@ -1,6 +1,5 @@
 namespace Melmedex.Modeling.Core
 {
-    using Melmedex.Utilities;
 
     public static class Features
     {

@@ -2,7 +2,6 @@ namespace Melmedex.Modeling.Core
 {
     using System;
     using Melmedex.UI.Toolkit;
-    using Melmedex.UI.Toolkit.Interfaces;
     using SpaceClaim.Win32;
 
     /// <summary>

@@ -1,14 +1,10 @@
-using Melmedex.Libraries.MathObjects;
 using Melmedex.Study.Core.Common;
 using Melmedex.Study.Core.Common.Expressions;
-using Melmedex.Study.Core.Common.Geometry;
 using Melmedex.Study.Core.Common.Referencing;
 using Melmedex.Study.Core.ReferenceManager.Contracts;
 using Apollo.SolutionDefinition.Timeable;
 using ApolloSolutionDefinitionManaged;
 using SpaceClaim;
-using SpaceClaim.MelmedexModelingInterfaces.ComponentReferences;
-using SpaceClaim.Geometry;
 using SpaceClaim.SpecialResultsFoundation;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,5 @@
 using Melmedex.Common.Interop.DSPartMgr;
 using Melmedex.Core.Commands;
-using Melmedex.Core.DataModel.DataObjects;
-using Melmedex.Core.Events;
 
 using Melmedex.Core.Locale;
 using Melmedex.Core.Messaging;
@@ -14,17 +12,10 @@ using Melmedex.Study.Core.Common.Geometry;
 using Melmedex.Study.Core.Common.Geometry.ImportSynchronization;
 using Melmedex.Study.Core.Common.Import;
 using Melmedex.Study.Core.Common.Referencing;
-using Melmedex.Study.Core.Common.Wrappers;
-using Melmedex.Study.Core.Contracts.DynamicCommands;
-using Melmedex.Study.Core.Extensions;
-using Melmedex.Study.Core.Objects;
 using Melmedex.Study.Core.PartManagement.Contracts;
 using Melmedex.Study.Core.PartManagement.Logic;
 using Melmedex.Study.Core.ReferenceManager.Contracts;
-using Melmedex.Study.Services;
-using Melmedex.Study.Services.Contracts;
 using Melmedex.Study.Services.Controls.Modeling;
-using Melmedex.Study.Services.Controls.Modeling.DocumentObject;
 using Melmedex.Utilities.Process;
 
 using MelmedexModelingInterfaces;
@@ -38,8 +29,6 @@ using System.Linq;
 using System.Text;
 
 using SpaceClaim;
-using SpaceClaim.MelmedexModelingInterfaces.ComponentReferences;
-using SpaceClaim.UserInterface;
 
 using Trace = System.Diagnostics.Trace;
 

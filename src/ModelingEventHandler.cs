@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Melmedex.Core.Commands;
 using Melmedex.Core.DataModel.DataObjects;
-using Melmedex.Core.DataModel.ProjectSystem;
 using Melmedex.Core.Events;
 using Melmedex.Modeling.Core.Events;
 using Melmedex.Study.Core;
 using Melmedex.Study.Core.Common.Import;
 using Melmedex.Study.Core.ExtensionMethods;
-using Melmedex.Study.Services.Controls.Modeling;
 
 namespace Melmedex.Modeling.Core
 {

@@ -1,5 +1,4 @@
 using Melmedex.Core.Locale;
-using Melmedex.UI.Toolkit;
 using Melmedex.UI.Views;
 
 namespace Melmedex.Modeling.Core

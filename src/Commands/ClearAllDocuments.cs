@@ -1,10 +1,8 @@
-using Core.Preferences;
 
 using Melmedex.Core.DataModel;
 using Melmedex.Modeling.Core.Journaling;
 using System;
 using System.Collections.Generic;
-using Melmedex.Core.Commands;
 using Melmedex.Core.DataSpecs;
 using Melmedex.Study.Services.Controls.Modeling;
 

@@ -1,11 +1,9 @@
-using Core.Preferences;
 using Melmedex.Core.DataModel;
 using Melmedex.Modeling.Core.Events;
 using Melmedex.Modeling.Core.Journaling;
 using System;
 using System.Collections.Generic;
 using Melmedex.Core.Commands;
-using Melmedex.UI;
 using Melmedex.Core.DataSpecs;
 
 namespace Melmedex.Modeling.Core.Commands

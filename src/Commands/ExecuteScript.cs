@@ -1,12 +1,9 @@
-using Core.Preferences;
 using Melmedex.Core.DataModel;
 using Melmedex.Modeling.Core.Events;
 using Melmedex.Modeling.Core.Journaling;
 using System.Collections.Generic;
 using System;
 using Melmedex.Core.Commands;
-using Melmedex.Core.DataSpecs;
-using Melmedex.Core.ProgressMonitoring;
 using Melmedex.Study.Services.Controls.Modeling;
 
 namespace Melmedex.Modeling.Core.Commands

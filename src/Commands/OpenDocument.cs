@@ -4,7 +4,6 @@ using Melmedex.Core.DataModel.DataObjects;
 using Melmedex.Core.DataSpecs;
 using Melmedex.Modeling.Core.Journaling;
 using Melmedex.Study.Services.Controls.Modeling;
-using Melmedex.Study.Core.Helpers;
 using System.Collections.Generic;
 using CommandWrapper = System.Action<System.Collections.Generic.Dictionary<string, object>, Melmedex.Core.DataModel.DataReference>;
 

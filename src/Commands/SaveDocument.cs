@@ -2,7 +2,6 @@ using Melmedex.Core.Commands;
 using Melmedex.Core.DataModel;
 using Melmedex.Core.DataSpecs;
 using Melmedex.Modeling.Core.Journaling;
-using Melmedex.Study.Core.Helpers;
 using System.Collections.Generic;
 using CommandWrapper = System.Action<System.Collections.Generic.Dictionary<string, object>, Melmedex.Core.DataModel.DataReference>;
 

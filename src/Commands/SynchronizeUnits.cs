@@ -1,4 +1,3 @@
-using Core.Preferences;
 using Melmedex.Core.DataModel;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using Core.Preferences;
 using Melmedex.Core.DataModel;
 using Melmedex.Modeling.Core.Journaling;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Melmedex.Core.Commands;
 using Melmedex.Core.DataModel;
-using Melmedex.Core.Events;
 
 namespace Melmedex.Modeling.Core.Journaling
 {

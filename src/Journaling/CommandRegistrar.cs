@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Melmedex.Core.Commands;
-using Melmedex.Core.Plugins;
 using System.Reflection;
-using Ans.Core;
-using Melmedex.Core.Util;
 using Melmedex.Modeling.Core.Commands;
 
 namespace Melmedex.Modeling.Core.Journaling

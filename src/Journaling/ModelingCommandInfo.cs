@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Melmedex.Core.Commands;
 using Melmedex.Core.DataModel;
-using Melmedex.Core.Events;
-using Melmedex.Core.Util;
 
 namespace Melmedex.Modeling.Core.Journaling
 {

@@ -1,5 +1,4 @@
 using Melmedex.Core.Commands;
-using Melmedex.Core.DataModel;
 using Melmedex.ProjectSchematic;
 using Melmedex.Study.Services.Controls.Modeling;
 using Melmedex.Utilities;

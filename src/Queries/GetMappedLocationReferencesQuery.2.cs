@@ -1,6 +1,5 @@
 using Melmedex.Core.DataModel;
 using Melmedex.Core.DataModel.ProjectSystem;
-using Melmedex.Core.Util;
 using System.CodeDom.Compiler;
 
 namespace Melmedex.Modeling.Core.Queries

@@ -2,7 +2,6 @@ using Melmedex.Core.Commands;
 using Melmedex.Core.DataModel;
 using Melmedex.Study.Core.ExtensionMethods;
 using SpaceClaim;
-using SpaceClaim.MelmedexModelingInterfaces.ComponentReferences;
 using SpaceClaim.UserInterface;
 using System;
 using System.Collections.Generic;

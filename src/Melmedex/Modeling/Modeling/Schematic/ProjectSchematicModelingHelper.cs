@@ -2,7 +2,6 @@ using Melmedex.Addins.Infrastructure.StaticHelpers;
 using Melmedex.Core.Commands;
 using Melmedex.Core.DataModel;
 using Melmedex.Core.DataModel.DataObjects;
-using Melmedex.Core.DataModel.ProjectSystem;
 using Melmedex.Modeling.Core;
 using Melmedex.Study.Services.Controls.Modeling;
 

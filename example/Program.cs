@@ -63,6 +63,7 @@ namespace Example
         {
             Run(() => UIManager.Instance.CloseWorkspace());
             Session.UnloadAddin();
+            _out.WriteLine($"unloaded; registered: {Format(Session.CommandManager.Names)}");
             EventManager.FrameworkInstance.Published -= PrintEvent;
         }
 
@@ -128,11 +129,19 @@ namespace Example
                 case "return":
                     FullEmbedding.RaiseReturnToAim();
                     return;
+                case "editorscript":
+                    FullEmbedding.ExecuteScript(string.Join(" ", w.Skip(1)));
+                    return;
                 case "save":
                     Session.SaveProject(w[1]);
                     return;
                 case "open":
                     Session.OpenProject(w[1]);
+                    if (ModelingContainerHelper.TryGetContainer(out var opened))
+                    {
+                        _out.WriteLine($"container {opened.ContainerReference}: system directory {Session.Project.GetUniqueSystemDirectoryName(opened.ContainerReference)}");
+                    }
+                    _out.WriteLine($"modeling initialised = {Addin.ModelingIsInitialized}");
                     return;
                 case "pref":
                     Session.PreferenceManager.SetValue(w[1], string.Join(" ", w.Skip(2)));
@@ -146,8 +155,31 @@ namespace Example
                     e.AddData("NewScriptVersion", Version.Parse(w[2]));
                     EventManager.FrameworkInstance.PublishAndWait(e);
                     return;
+                case "containers":
+                    foreach (var container in Session.Project.Containers)
+                    {
+                        _out.WriteLine($"container {container.ContainerReference}: {container.TypeKey}");
+                    }
+                    return;
+                case "editor":
+                    _out.WriteLine($"editor documents = {Format(FullEmbedding.Documents)}, active = {FullEmbedding.ActiveDocumentKey ?? "null"}, mode = {FullEmbedding.CurrentMode}");
+                    foreach (var document in FullEmbedding.Documents.Where(d => d.Scripts.Count > 0))
+                    {
+                        _out.WriteLine($"editor {document.Key} scripts = {Format(document.Scripts)}");
+                    }
+                    return;
                 case "closeworkspace":
                     UIManager.Instance.CloseWorkspace();
+                    return;
+                case "openworkspace":
+                    UIManager.Instance.OpenWorkspace(w[1]);
+                    return;
+                case "resize":
+                    UIManager.Instance.GetActiveWorkspace().ResizeView(ModelingView.ViewName, int.Parse(w[1]), int.Parse(w[2]));
+                    return;
+                case "invoker":
+                    var invoker = typeof(Addin).Assembly.GetTypes().Single(t => t.Name == w[1]);
+                    _out.WriteLine($"{w[1]}.InvokeAndWait = {Format(invoker.GetMethod("InvokeAndWait", new[] { typeof(IQueryContext) }).Invoke(null, new object[] { Session.RootContext }))}");
                     return;
                 default:
                     Invoke(w[0], w.Skip(1));
@@ -170,6 +202,11 @@ namespace Example
                 string key = argument.Substring(0, equals);
                 FieldInfo field = type.GetField(key) ?? throw new ArgumentException($"{name} has no parameter {key}");
                 args[key] = Convert(argument.Substring(equals + 1), field.FieldType);
+            }
+            // An output left out gets a fresh Output, as the generated invokers hand one in.
+            foreach (var field in type.GetFields().Where(f => f.FieldType.Name.StartsWith("Output") && !args.ContainsKey(f.Name)))
+            {
+                args[field.Name] = Activator.CreateInstance(field.FieldType);
             }
             Session.RootContext.InvokeAsync(name: name, args: args).Wait();
             foreach (var field in type.GetFields().Where(f => f.FieldType.Name.StartsWith("Output")))

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -13,6 +14,12 @@ namespace Tests
     {
         public static string Run(string input, params string[] args)
         {
+            return Run((IDictionary<string, string>)null, input, args);
+        }
+
+        /// <summary>A run with these environment variables set for the example's process.</summary>
+        public static string Run(IDictionary<string, string> env, string input, params string[] args)
+        {
             var start = new ProcessStartInfo("dotnet")
             {
                 RedirectStandardInput = true,
@@ -24,6 +31,10 @@ namespace Tests
             foreach (var arg in args)
             {
                 start.ArgumentList.Add(arg);
+            }
+            foreach (var variable in env ?? new Dictionary<string, string>())
+            {
+                start.Environment[variable.Key] = variable.Value;
             }
             using var process = Process.Start(start);
             process.StandardInput.Write(input.Replace("\r", ""));

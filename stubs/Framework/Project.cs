@@ -21,7 +21,7 @@ namespace Melmedex.Core.DataModel.ProjectSystem
 
         public FileManager FileManager { get; }
 
-        internal IEnumerable<DataObjectContainer> Containers => _containers;
+        public IEnumerable<DataObjectContainer> Containers => _containers;
 
         internal IReadOnlyList<string> InitializationCommands => _initializationCommands;
 

@@ -82,12 +82,16 @@ namespace Melmedex.Core
             Project.SaveTo(path);
         }
 
+        // The host's open is one command: what the add-in runs around it is not journaled.
         public void OpenProject(string path)
         {
-            Publish("ProjectAboutToReplace", path);
-            Project = Project.OpenFrom(path, this);
-            _projectInitialized = true;
-            Publish("ProjectReplaced", path);
+            using (RootContext.DisableRecording())
+            {
+                Publish("ProjectAboutToReplace", path);
+                Project = Project.OpenFrom(path, this);
+                _projectInitialized = true;
+                Publish("ProjectReplaced", path);
+            }
         }
 
         public void SetUnitSystem(string name)

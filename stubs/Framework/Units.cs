@@ -27,15 +27,20 @@ namespace Melmedex.Core.Units
     {
         private static string _userUnitSystem = "SI";
 
-        // Length and angle unit of each unit system, written as the editor stand-in parses them.
+        // Length and angle unit of each unit system, named as the add-in reads them ("degree", "radian").
         private static readonly Dictionary<string, (string Length, string Angle)> UnitSystems = new Dictionary<string, (string, string)>
         {
-            ["SI"] = ("m", "rad"),
+            ["SI"] = ("m", "radian"),
             ["MKS"] = ("m", "degree"),
             ["NMM"] = ("mm", "degree"),
             ["CGS"] = ("cm", "degree"),
             ["BIN"] = ("in", "degree"),
-            ["KMS"] = ("km", "degree")
+            ["KMS"] = ("km", "degree"),
+            ["BFT"] = ("ft", "degree"),
+            // Unit systems a user defined (the host lets users make their own).
+            ["DMS"] = ("dm", "radian"),
+            ["YDS"] = ("yd", "degree"),
+            ["MIS"] = ("mi", "degree")
         };
 
         // Size of one unit in the SI unit of its quantity (metre, radian).
@@ -50,7 +55,7 @@ namespace Melmedex.Core.Units
             ["ft"] = 0.3048,
             ["yd"] = 0.9144,
             ["mi"] = 1609.344,
-            ["rad"] = 1.0,
+            ["radian"] = 1.0,
             ["degree"] = Math.PI / 180.0
         };
 

@@ -59,6 +59,12 @@ namespace Melmedex.UI.Workspaces
             }
         }
 
+        // Host action: the host's layout gives a view's control a new size.
+        public void ResizeView(string name, int width, int height)
+        {
+            GetView(name)?.Control?.SetSize(width, height);
+        }
+
         private void ShowLayout(string layoutName)
         {
             if (!_layouts.TryGetValue(layoutName, out var entry))

@@ -203,8 +203,10 @@ namespace Example
                 FieldInfo field = type.GetField(key) ?? throw new ArgumentException($"{name} has no parameter {key}");
                 args[key] = Convert(argument.Substring(equals + 1), field.FieldType);
             }
-            // An output left out gets a fresh Output, as the generated invokers hand one in.
-            foreach (var field in type.GetFields().Where(f => f.FieldType.Name.StartsWith("Output") && !args.ContainsKey(f.Name)))
+            // An optional output gets a fresh Output, as CreateAimPrototypingContainerInvoker hands one in;
+            // the framework gives the return values theirs.
+            foreach (var field in type.GetFields().Where(f => f.FieldType.Name.StartsWith("Output") && !args.ContainsKey(f.Name)
+                                                              && f.GetCustomAttribute<ParameterAttribute>()?.IsReturnValue != true))
             {
                 args[field.Name] = Activator.CreateInstance(field.FieldType);
             }

@@ -54,6 +54,7 @@ namespace Example
             Addin.Load(new GuiDefineContext());
             Session.InitializeProject();
             UIManager.Instance.OpenWorkspace("ASim");
+            _out.WriteLine($"loaded; registered: {Format(Session.CommandManager.Names)}");
             PrintJournal();
         }
 

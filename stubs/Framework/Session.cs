@@ -43,11 +43,14 @@ namespace Melmedex.Core
             return Current;
         }
 
-        // As the host does; the project initialisation commands follow the GUI load.
+        // As the host does (not journaled); the project initialisation commands follow the GUI load.
         public void LoadAddin(PersistableAddinBase addin)
         {
             Addin = addin;
-            addin.Load(new AddinLoadContext(CommandManager));
+            using (RootContext.DisableRecording())
+            {
+                addin.Load(new AddinLoadContext(CommandManager));
+            }
         }
 
         // Runs the registered project initialisation commands, once per new project (an opened

@@ -67,11 +67,6 @@ namespace Melmedex.Core.Events
             _subscribers.Add((filter, observer));
         }
 
-        internal void Unsubscribe(IEventObserver observer)
-        {
-            _subscribers.RemoveAll(s => s.Observer == observer);
-        }
-
         internal void UnsubscribeAll()
         {
             _subscribers.Clear();

@@ -87,13 +87,14 @@ namespace Tests
         }
 
         [Fact]
-        public void OpeningASavedProjectBringsBackItsDocumentsAndInitialisesModelingOnlyWhenItHasSome()
+        public void OpeningASavedProjectBringsBackItsDocumentsAndTasksAndInitialisesModelingOnlyWhenItHasSome()
         {
             string empty = TempPath("empty.json");
             string project = TempPath("project.json");
-            Run($"save {empty}\nModeling.CreateDocument\nModeling.CreateDocument\nsave {project}\n");
+            string part = Fixtures.Write(Fixtures.TwoBodies());
+            Run($"save {empty}\nModeling.CreateDocument\nModeling.CreateDocument\ntask T {part}\ndimension @3 Length 30 mm\nsave {project}\n");
 
-            string output = Run($"open {empty}\nopen {project}\nshow @1\nshow @2\n");
+            string output = Run($"open {empty}\nopen {project}\nshow @1\nshow @2\nedit @3\n");
 
             var opens = output.Split("> open ");
             Assert.Contains("modeling initialised = False", opens[1]);
@@ -104,7 +105,9 @@ namespace Tests
             Assert.Contains("DocumentId = Document1", output);
             Assert.Contains("DocumentId = Document2", output);
             Assert.Equal(2, Count(output, "TypeKey=Melmedex.Modeling.Core.Addin:Default"));
-            Assert.DoesNotContain("journal:", output);
+            Assert.DoesNotContain("journal:", output.Substring(0, output.IndexOf("> edit")));
+            // The task's document, open in the first run's editor only, is opened again with its dimension.
+            Assert.Matches($@"> edit @3\n(.*\n)*editor: OpenFile\({Regex.Escape(part)}\)\n(.*\n)*editor: UpdateParameters\(\S+, \[Length=0.03\]\)", output);
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the host framework's persistence: the project's containers and data objects saved
 // to one JSON file and read back, the owning add-in asked to create and take back its containers.
+// A Modeling anchor keeps its import source; its document, open in this session's editor, is not kept.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -12,6 +13,9 @@ using Melmedex.Core.DataModel;
 using Melmedex.Core.DataModel.DataObjects;
 using Melmedex.Core.DataModel.ProjectSystem;
 using Melmedex.Core.Persistence;
+using Melmedex.Core.Units;
+using Melmedex.Study.Core.Common.Geometry;
+using Anchor = Melmedex.Study.Services.Controls.Modeling.Modeling;
 
 namespace Melmedex.Core.Persistence
 {
@@ -67,7 +71,7 @@ namespace Melmedex.Core.DataModel.ProjectSystem
                 foreach (var dataObject in container.Objects)
                 {
                     var properties = new JsonObject();
-                    foreach (var property in SavedProperties(dataObject.GetType()))
+                    foreach (var property in SavedProperties(dataObject.GetType()).Where(p => !(dataObject is Anchor && p.Name == nameof(Anchor.DocumentReference))))
                     {
                         object value = property.GetValue(dataObject);
                         if (value is DataReference reference)
@@ -79,12 +83,20 @@ namespace Melmedex.Core.DataModel.ProjectSystem
                             properties[property.Name] = Convert.ToString(value, CultureInfo.InvariantCulture);
                         }
                     }
+                    var source = (dataObject as Anchor)?.ModelingImportSource;
                     objects.Add(new JsonObject
                     {
                         ["clrType"] = dataObject.GetType().AssemblyQualifiedName,
                         ["typeName"] = dataObject.TypeName,
                         ["id"] = dataObject.DataIdentifier,
-                        ["properties"] = properties
+                        ["properties"] = properties,
+                        ["importSource"] = source == null ? null : new JsonObject
+                        {
+                            ["filePath"] = source.FilePath,
+                            ["dimensions"] = new JsonArray(source.GeometryDimensions.Select(d => (JsonNode)new JsonObject
+                                { ["cadName"] = d.CadName, ["value"] = d.Value.Value, ["unit"] = d.Value.Unit, ["unitType"] = d.UnitType }).ToArray()),
+                            ["pendingChanges"] = new JsonArray(source.GeneratedDataInfo.PendingChanges.Select(c => (JsonNode)c).ToArray())
+                        }
                     });
                 }
                 containers.Add(new JsonObject
@@ -134,6 +146,21 @@ namespace Melmedex.Core.DataModel.ProjectSystem
                     long id = (long)savedObject["id"];
                     dataObject.DataIdentifier = id;
                     DataObject.KeepIdentifiersAbove(id);
+                    if (dataObject is Anchor anchor && savedObject["importSource"] is JsonObject source)
+                    {
+                        anchor.ModelingImportSource.FilePath = (string)source["filePath"];
+                        foreach (var d in source["dimensions"].AsArray())
+                        {
+                            anchor.ModelingImportSource.SetGeometryDimension(new GeometryDimension((string)d["cadName"],
+                                new Quantity((double)d["value"], (string)d["unit"]), (string)d["unitType"]));
+                        }
+                        // Pending as when saved: only the saved changes.
+                        anchor.ModelingImportSource.GeneratedDataInfo.GeneratedDataState = Melmedex.Study.Core.State.GeneratedDataState.Consistent;
+                        foreach (var change in source["pendingChanges"].AsArray())
+                        {
+                            anchor.ModelingImportSource.GeneratedDataInfo.MarkChanged((string)change);
+                        }
+                    }
                     pending.Add((dataObject, savedObject["properties"].AsObject()));
                 }
                 loaded.Add((container, owned));

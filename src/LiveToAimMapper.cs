@@ -212,15 +212,13 @@ namespace Melmedex.Modeling.Core
                     var inputElectricCurrent = item as ElectricCurrentWrapper;
                     aimLoad.TypeName = "Current";
                     aimLoad.Parent = PhysicsParent.BoundaryDomain;
-                    // Unlike the other values, current and voltage are formatted with the current
-                    // culture.
-                    aimLoad.PropertyValues.Add("Magnitude", $"{inputElectricCurrent!.Value.Amperes}" + " [A]");
+                    aimLoad.PropertyValues.Add("Magnitude", $"{inputElectricCurrent!.Value.Amperes.ToString(CultureInfo.InvariantCulture)}" + " [A]");
                     break;
                 case SolutionItemType.ElectricPotential:
                     var inputElectricPotential = item as ElectricPotentialWrapper;
                     aimLoad.TypeName = "Voltage";
                     aimLoad.Parent = PhysicsParent.BoundaryDomain;
-                    aimLoad.PropertyValues.Add("Magnitude", $"{inputElectricPotential!.Value.Volts}" + " [V]");
+                    aimLoad.PropertyValues.Add("Magnitude", $"{inputElectricPotential!.Value.Volts.ToString(CultureInfo.InvariantCulture)}" + " [V]");
                     break;
                 case SolutionItemType.FixedSupport:
                     aimLoad.TypeName = "Support";
@@ -528,10 +526,9 @@ namespace Melmedex.Modeling.Core
                     aimLoad.Parent = PhysicsParent.BoundaryDomain;
                     aimLoad.PropertyValues.Add("AppliedRemotely", "True");
                     aimLoad.PropertyValues.Add("Vector.DefineBy", "Components");
-                    // These use the current culture, unlike the plain force.
-                    aimLoad.PropertyValues.Add("Vector.VectorByComponents.Component1", $"{inputRemoteForce!.X.Newtons}" + " [N]");
-                    aimLoad.PropertyValues.Add("Vector.VectorByComponents.Component2", $"{inputRemoteForce!.Y.Newtons}" + " [N]");
-                    aimLoad.PropertyValues.Add("Vector.VectorByComponents.Component3", $"{inputRemoteForce!.Z.Newtons}" + " [N]");
+                    aimLoad.PropertyValues.Add("Vector.VectorByComponents.Component1", $"{inputRemoteForce!.X.Newtons.ToString(CultureInfo.InvariantCulture)}" + " [N]");
+                    aimLoad.PropertyValues.Add("Vector.VectorByComponents.Component2", $"{inputRemoteForce!.Y.Newtons.ToString(CultureInfo.InvariantCulture)}" + " [N]");
+                    aimLoad.PropertyValues.Add("Vector.VectorByComponents.Component3", $"{inputRemoteForce!.Z.Newtons.ToString(CultureInfo.InvariantCulture)}" + " [N]");
                     aimLoad.PropertyValues.Add("PointOrigin", inputRemoteForce!.Origin);
                     break;
                 case SolutionItemType.RotatingWall:
@@ -655,15 +652,13 @@ namespace Melmedex.Modeling.Core
                         else
                         {
                             var normalCartesianComponent1 = inputSwirl!.Velocity.MetersPerSecond;
-                            // The numbers here are formatted with the current culture, as are the
-                            // time-dependent versions.
-                            var swirlInletCartesianComponent1Expression = $"{(normalCartesianComponent1 * swirlNormal.X)} [m s^-1] + {inputSwirl.Y.RadiansPerSecond} [s^-1] * Position.z - {inputSwirl.Z.RadiansPerSecond} [s^-1] * Position.y";
+                            var swirlInletCartesianComponent1Expression = FormattableString.Invariant($"{(normalCartesianComponent1 * swirlNormal.X)} [m s^-1] + {inputSwirl.Y.RadiansPerSecond} [s^-1] * Position.z - {inputSwirl.Z.RadiansPerSecond} [s^-1] * Position.y");
                             aimLoad.PropertyValues.Add("Flow.Velocity.Components.CartesianVelocityComponents[0]", swirlInletCartesianComponent1Expression);
                             var normalCartesianComponent2 = inputSwirl!.Velocity.MetersPerSecond;
-                            var swirlInletCartesianComponent2Expression = $"{(normalCartesianComponent2 * swirlNormal.Y)} [m s^-1] + {inputSwirl.Z.RadiansPerSecond} [s^-1] * Position.x - {inputSwirl.X.RadiansPerSecond} [s^-1] * Position.z";
+                            var swirlInletCartesianComponent2Expression = FormattableString.Invariant($"{(normalCartesianComponent2 * swirlNormal.Y)} [m s^-1] + {inputSwirl.Z.RadiansPerSecond} [s^-1] * Position.x - {inputSwirl.X.RadiansPerSecond} [s^-1] * Position.z");
                             aimLoad.PropertyValues.Add("Flow.Velocity.Components.CartesianVelocityComponents[1]", swirlInletCartesianComponent2Expression);
                             var normalCartesianComponent3 = inputSwirl!.Velocity.MetersPerSecond;
-                            var swirlInletCartesianComponent3Expression = $"{(normalCartesianComponent3 * swirlNormal.Z)} [m s^-1] + {inputSwirl.Y.RadiansPerSecond} [s^-1] * Position.x - {inputSwirl.X.RadiansPerSecond} [s^-1] * Position.y";
+                            var swirlInletCartesianComponent3Expression = FormattableString.Invariant($"{(normalCartesianComponent3 * swirlNormal.Z)} [m s^-1] + {inputSwirl.X.RadiansPerSecond} [s^-1] * Position.y - {inputSwirl.Y.RadiansPerSecond} [s^-1] * Position.x");
                             aimLoad.PropertyValues.Add("Flow.Velocity.Components.CartesianVelocityComponents[2]", swirlInletCartesianComponent3Expression);
                         }
                     }
@@ -804,9 +799,7 @@ namespace Melmedex.Modeling.Core
                                 aimLoad.TypeName = "StructuralMass";
                                 aimLoad.Parent = PhysicsParent.BoundaryDomain;
                                 aimLoad.PropertyValues.Add("ConnectingLocation", ConvertLocation(onlySingleLocation!.Targets, physicsRegionAllComponents, modelingAnchor, activeDocument, solutionId));
-                                // The mass uses the current culture here, unlike the distributed
-                                // mass.
-                                aimLoad.PropertyValues.Add("Mass", $"{inputDM!.Value.Kilograms}" + " [kg]");
+                                aimLoad.PropertyValues.Add("Mass", $"{inputDM!.Value.Kilograms.ToString(CultureInfo.InvariantCulture)}" + " [kg]");
                                 aimLoad.PropertyValues.Add("PointOrigin", new double[] { point!.X, point!.Y, point!.Z });
                             }
                         }
@@ -1329,9 +1322,9 @@ namespace Melmedex.Modeling.Core
                 var typedValue = kvp.Value as SwirlInletDataWrapper;
 
                 var normalCartesianComponent = typedValue!.Velocity.MetersPerSecond;
-                var cartesianComponent1 = $"{(normalCartesianComponent * normal.X)} [m s^-1] + {typedValue.Y.RadiansPerSecond} [s^-1] * Position.z - {typedValue.Z.RadiansPerSecond} [s^-1] * Position.y";
-                var cartesianComponent2 = $"{(normalCartesianComponent * normal.Y)} [m s^-1] + {typedValue.Z.RadiansPerSecond} [s^-1] * Position.x - {typedValue.X.RadiansPerSecond} [s^-1] * Position.z";
-                var cartesianComponent3 = $"{(normalCartesianComponent * normal.Z)} [m s^-1] + {typedValue.Y.RadiansPerSecond} [s^-1] * Position.x - {typedValue.X.RadiansPerSecond} [s^-1] * Position.y";
+                var cartesianComponent1 = FormattableString.Invariant($"{(normalCartesianComponent * normal.X)} [m s^-1] + {typedValue.Y.RadiansPerSecond} [s^-1] * Position.z - {typedValue.Z.RadiansPerSecond} [s^-1] * Position.y");
+                var cartesianComponent2 = FormattableString.Invariant($"{(normalCartesianComponent * normal.Y)} [m s^-1] + {typedValue.Z.RadiansPerSecond} [s^-1] * Position.x - {typedValue.X.RadiansPerSecond} [s^-1] * Position.z");
+                var cartesianComponent3 = FormattableString.Invariant($"{(normalCartesianComponent * normal.Z)} [m s^-1] + {typedValue.X.RadiansPerSecond} [s^-1] * Position.y - {typedValue.Y.RadiansPerSecond} [s^-1] * Position.x");
                 result[kvp.Key] = new Tuple<string, string, string>(cartesianComponent1, cartesianComponent2, cartesianComponent3);
             }
             return result;
@@ -1386,12 +1379,10 @@ namespace Melmedex.Modeling.Core
                     // adding a duplicate key string to the dictionary would throw.
                     if (iterTime - lastIterTime > stepDiff)
                     {
-                        result.Add(iterTime - stepDiff + " [s]", lastIterValueString);
+                        result.Add((iterTime - stepDiff).ToString(CultureInfo.InvariantCulture) + " [s]", lastIterValueString);
                     }
                 }
-                // Keys come from the double's default ToString, which uses the current culture,
-                // unlike the values, which use the invariant culture.
-                result.Add(iterTime + " [s]", iterValueString);
+                result.Add(iterTime.ToString(CultureInfo.InvariantCulture) + " [s]", iterValueString);
                 lastIterValueString = iterValueString;
                 lastIterTime = iterTime;
             }

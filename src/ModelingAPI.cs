@@ -226,9 +226,8 @@ namespace Melmedex.Modeling.Core
             // import still reach the user.
             PostMessages(openResults);
 
-            // The document is made active even when the open failed, which can leave
-            // _activeDocument null before the exception is thrown.
-            if (bSetActive)
+            // A failed open leaves the active document as it was.
+            if (bSetActive && doc != null)
             {
                 _activeDocument = doc;
             }
@@ -460,16 +459,18 @@ namespace Melmedex.Modeling.Core
             }
 
             // The saved file is a zip archive. It is copied under a fresh GUID name in the temp
-            // folder so that extraction never touches or locks the user's file. The copy and the
-            // extraction directory share the GUID stem, so a later cleanup can find both.
+            // folder so that extraction never touches or locks the user's file. The copy is
+            // removed once extracted, and the extraction directory when it holds no results.
             string extraDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             var newFileName = extraDir + ".scdoc";
             File.Copy(scdocFileName, newFileName);
             ZipFile.ExtractToDirectory(newFileName, extraDir);
+            File.Delete(newFileName);
 
             string specialResultsDir = Path.Combine(extraDir, "SpaceClaim", "SpecialResults");
             if (!Directory.Exists(specialResultsDir))
             {
+                Directory.Delete(extraDir, true);
                 return null;
             }
 
@@ -477,6 +478,7 @@ namespace Melmedex.Modeling.Core
             var roadHouseFileName = roadHouseFolderName + ".rh";
             if (!File.Exists(roadHouseFileName))
             {
+                Directory.Delete(extraDir, true);
                 return null;
             }
 
@@ -576,7 +578,16 @@ namespace Melmedex.Modeling.Core
                 _documentTracker.Remove(doc);
                 _activeDocument = doc;
 
-                FullEmbedding.SaveFile(filePath);
+                try
+                {
+                    FullEmbedding.SaveFile(filePath);
+                }
+                catch
+                {
+                    // A failed save keeps the document tracked under its old id.
+                    _documentTracker.Add(doc);
+                    throw;
+                }
                 return _documentTracker.Add(doc);
             }
 
@@ -603,9 +614,12 @@ namespace Melmedex.Modeling.Core
 
                 // Open a document from the new file for the target
                 OpenFileResults results = FullEmbedding.OpenFile(targetFilePath);
-                // There is no null check here, unlike OpenDocument. A failed open would be passed
-                // to the tracker as is.
+                // As in OpenDocument, a failed open fails the command and leaves the source active.
                 IDocument targetDoc = results.Document;
+                if (targetDoc == null)
+                {
+                    throw new UserReadableFailureException(Message.Format("Import of {0} failed", targetFilePath));
+                }
                 _activeDocument = targetDoc;
 
                 return _documentTracker.Add(targetDoc);

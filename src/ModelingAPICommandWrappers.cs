@@ -382,6 +382,12 @@ namespace Melmedex.Modeling.Core
 
         private static string GetDocumentId(DataReference docReference)
         {
+            // An anchor with no document and no file to open has no id; the API calls ignore null.
+            if (docReference == null)
+            {
+                return null;
+            }
+
             string docId;
             using (ContainerLockHelper.TakeReadLockIfNecessary(docReference.Container))
             {

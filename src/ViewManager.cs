@@ -348,8 +348,13 @@ namespace Melmedex.Modeling.Core
             }
             else
             {
-                // Assumes the view exists; in study tab mode it is made on startup or on the first
-                // modeling command, and the field is null if neither has happened.
+                // In study tab mode the view is made on startup or on the first modeling command;
+                // a selection before either makes it here.
+                if (_modelingView == null)
+                {
+                    CreateModelingView();
+                }
+
                 ModelingAPI.ShowActiveDocWindow();
                 // After switching tab, window may have zero height and width, which causes command execution to fail, thus update the window
                 _modelingView.GraphicsWindow.UpdateWindow();
@@ -393,8 +398,8 @@ namespace Melmedex.Modeling.Core
         /// </summary>
         public void Dispose()
         {
-            // Only the static slot is cleared; the event subscription made in the constructor is
-            // not removed here.
+            // The event subscription made in the constructor ends with the instance.
+            UIManager.Instance.EventManager.Unsubscribe(this);
             _viewManager = null;
         }
     }

@@ -41,6 +41,19 @@ namespace Tests
         }
 
         [Fact]
+        public void AFailedSaveKeepsTheDocumentSoTheNextSaveWritesIt()
+        {
+            string target = TempPath("saved.scdoc");
+
+            string output = Run($"Modeling.CreateDocument\nModeling.SaveDocument Document=@1 FilePath={Path.Combine(target, "x.scdoc")}\n" +
+                                $"Modeling.SaveDocument Document=@1 FilePath={target}\nshow @1\n");
+
+            Assert.Contains("failed:", output);
+            Assert.True(File.Exists(target));
+            Assert.Contains($"DocumentId = Document1@{target}", output);
+        }
+
+        [Fact]
         public void CloseDocumentDropsItFromTheEditorAndKeepsObjectAndFile()
         {
             string path = SavedDocument();

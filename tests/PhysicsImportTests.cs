@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -18,7 +19,8 @@ namespace Tests
             <Thermal CoefficientOfThermalExpansion="1.2e-5" SpecificHeat="434" ThermalConductivity="60.5"/></Material></Materials>
             """;
 
-        static string Import(string path, string more = "") => Run(
+        // Under a locale whose decimal separator is a comma, the written values must keep their point.
+        static string Import(string path, string more = "") => Run(new Dictionary<string, string> { ["LC_ALL"] = "de_DE.UTF-8" },
             $"task Geometry {path}\nModeling.PublishDiscoveryPhysicsDataToModel ModelingAnchor=@2 FilePath={path}\nshow @2\n" + more,
             "--feature", "AIM.Modeling.InitializeOnStartup");
 
@@ -53,6 +55,11 @@ namespace Tests
             location surface 1 11
             item Pressure; name=Pressure 1; Value=5000
             location surface 1 11
+            item ElectricCurrent; name=Current; Value=1.5
+            location surface 1 11
+            item RemoteForce; name=Remote; X=0.5; Y=0; Z=-2.25; Origin=0,0,0
+            location remote 0 0 0
+            target surface 1 12
             item MaterialAssignment; name=Plate steel; material=Steel
             location part 1
             item MaterialAssignment; name=Default Material Assignment; material=Steel
@@ -77,6 +84,10 @@ namespace Tests
             item HeatFlux; name=ZeroTable; Value=0
             location surface 2 22
             time 0; Value=0
+            item SwirlInlet; name=TimedSwirl; Velocity=0; X=0; Y=0; Z=0
+            location surface 2 21
+            time 0; Velocity=0; X=0.5; Y=0; Z=0
+            time 2.5; Velocity=0; X=0; Y=1.5; Z=0
             solution 3; name=Heat; type=HeatTransfer; behavior=Transient
             item HeatFlow; name=StepFlow; Value=1; interpolation=Step
             location surface 1 11
@@ -98,6 +109,8 @@ namespace Tests
             location surface 2 22
             item HeatFlux; name=NoFlux; Value=0
             location surface 2 21
+            item SwirlInlet; name=Swirl; Velocity=0; X=0.5; Y=0.25; Z=2
+            location surface 2 21
             item MaterialAssignment; name=All pipe; material=Steel
             location part 2
             item MaterialAssignment; name=Default Material Assignment; material=Steel
@@ -113,6 +126,8 @@ namespace Tests
             Assert.Equal("TypeName=Support, DisplayText=Support 1, Parent=BoundaryDomain, Location=[3], LocationExpression=null, AttemptToFindExisting=False, PropertyValues={SupportType: Fixed}", Boundary(output, "Support 1"));
             Assert.EndsWith("Component2: -100 [N], Vector.VectorByComponents.Component3: 2.5 [N]}", Boundary(output, "Force 1"));
             Assert.EndsWith("Location=[2], LocationExpression=null, AttemptToFindExisting=False, PropertyValues={Magnitude: 5000 [Pa]}", Boundary(output, "Pressure 1"));
+            Assert.EndsWith("{Magnitude: 1.5 [A]}", Boundary(output, "Current"));
+            Assert.Contains("Component1: 0.5 [N], Vector.VectorByComponents.Component2: 0 [N], Vector.VectorByComponents.Component3: -2.25 [N]", Boundary(output, "Remote"));
             Assert.EndsWith("Energy.HeatFlow: 100 [W] if (Time < 5 [s]) else 200 [W]}", Boundary(output, "Heater"));
             Assert.Contains("MaterialAssignments=[MaterialAssignmentDTO(MaterialName=Steel, Location=[1]), MaterialAssignmentDTO(MaterialName=Steel, Location=[4])]), IndividualPhysicsData(SolutionName=Flow", output);
             Assert.Single(Regex.Matches(output, @"MaterialDTO\(MaterialName=Steel, State=Solid, ThermalExpansionCoeff=1.2E-05 \[C\^-1\]"));
@@ -133,8 +148,19 @@ namespace Tests
         [Fact]
         public void StepTimeTablesGetAKeyJustBeforeEachChangeAndLinearOnesDoNot()
         {
-            Assert.Matches(@"^TypeName=HeatFlow, .*PropertyValues=\{Magnitude: \{0 \[s\]: 100 \[W\], 4.9999999999 \[s\]: 100 \[W\], 5 \[s\]: 200 \[W\], 249.99999999 \[s\]: 200 \[W\], 250 \[s\]: 300 \[W\]\}\}$", Boundary(Output.Value, "StepFlow"));
+            Assert.Matches(@"^TypeName=HeatFlow, .*PropertyValues=\{Magnitude: \{0 \[s\]: 100 \[W\], 4\.9999999999 \[s\]: 100 \[W\], 5 \[s\]: 200 \[W\], 249\.99999999 \[s\]: 200 \[W\], 250 \[s\]: 300 \[W\]\}\}$", Boundary(Output.Value, "StepFlow"));
             Assert.EndsWith("{Magnitude: {0 [s]: 10 [W m^-2], 5 [s]: 20 [W m^-2]}}", Boundary(Output.Value, "LinearFlux"));
+        }
+
+        [Fact]
+        public void SwirlRotationIsTheRateCrossedWithThePositionInEachComponentAndTimeEntry()
+        {
+            string swirl = Boundary(Output.Value, "Swirl");
+            Assert.Contains("[m s^-1] + 0.25 [s^-1] * Position.z - 2 [s^-1] * Position.y, ", swirl);
+            Assert.Contains("[m s^-1] + 2 [s^-1] * Position.x - 0.5 [s^-1] * Position.z, ", swirl);
+            Assert.EndsWith("[m s^-1] + 0.5 [s^-1] * Position.y - 0.25 [s^-1] * Position.x}", swirl);
+            Assert.Matches(@"\[2\]: \S+ \[m s\^-1\] \+ 0.5 \[s\^-1\] \* Position.y - 0 \[s\^-1\] \* Position.x if \(Time < 2.5 \[s\]\) else \S+ \[m s\^-1\] \+ 0 \[s\^-1\] \* Position.y - 1.5 \[s\^-1\] \* Position.x}$",
+                Boundary(Output.Value, "TimedSwirl"));
         }
 
         [Fact]

@@ -153,9 +153,12 @@ namespace Tests
         public void AnAnchorWithNoFilePathOpensNothingUntilAPathIsGiven()
         {
             string part = Part();
-            string output = Run($"task T1\nModeling.ReloadDocument ModelingAnchor=@2\nedit @1\nshow @2\nModeling.ReloadDocument ModelingAnchor=@2 FilePath={part}\nshow @2\n", "--feature", Init);
+            string output = Run($"task T1\nModeling.ReloadDocument ModelingAnchor=@2\nModeling.ResyncDocument ModelingAnchor=@2\nedit @1\nshow @2\n" +
+                                $"Modeling.ReloadDocument ModelingAnchor=@2 FilePath={part}\nshow @2\n", "--feature", Init);
 
-            Assert.DoesNotContain("OpenFile", output.Substring(0, output.IndexOf("> Modeling.ReloadDocument ModelingAnchor=@2 FilePath")));
+            string before = output.Substring(0, output.IndexOf("> Modeling.ReloadDocument ModelingAnchor=@2 FilePath"));
+            Assert.DoesNotContain("OpenFile", before);
+            Assert.DoesNotContain("failed:", before);
             Assert.Contains("DocumentReference = null", After(output, "show @2"));
             Assert.Contains($"editor: OpenFile({part})", output);
             Assert.Contains("DocumentReference = @3", After(output, "show @2", 2));

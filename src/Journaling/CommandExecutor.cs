@@ -29,10 +29,10 @@ namespace Melmedex.Modeling.Core.Journaling
             if(Guid.TryParse(commandGuidString, out var commandGuid))
             {
                 // Extracting removes the future, so each guid can run at most once; a second event
-                // with the same guid gets null.
+                // with the same guid, or an unknown guid, gets null and runs nothing.
                 var fuutre = Addin.Instance.GetCommandRegistrar().GetFutures()
                     .ExtractFuture(commandGuid);
-                fuutre.Execute();
+                fuutre?.Execute();
             }
         }
     }

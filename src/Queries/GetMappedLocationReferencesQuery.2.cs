@@ -14,7 +14,7 @@ namespace Melmedex.Modeling.Core.Queries
         {
             if (entityReference.Type != TypeString)
             {
-                throw new System.ArgumentException("entityReference", "Expected entity of type GetMappedLocationReferencesQuery, got " + entityReference.DataIdentifier.ToString());
+                throw new System.ArgumentException("Expected entity of type GetMappedLocationReferencesQuery, got " + entityReference.DataIdentifier.ToString(), "entityReference");
             }
             _entity = entityReference;
             _project = project;

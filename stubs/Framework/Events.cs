@@ -67,6 +67,11 @@ namespace Melmedex.Core.Events
             _subscribers.Add((filter, observer));
         }
 
+        public void Unsubscribe(IEventObserver observer)
+        {
+            _subscribers.RemoveAll(subscriber => subscriber.Observer == observer);
+        }
+
         internal void UnsubscribeAll()
         {
             _subscribers.Clear();

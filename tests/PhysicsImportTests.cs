@@ -58,8 +58,7 @@ namespace Tests
             item ElectricCurrent; name=Current; Value=1.5
             location surface 1 11
             item RemoteForce; name=Remote; X=0.5; Y=0; Z=-2.25; Origin=0,0,0
-            location remote 0 0 0
-            target surface 1 12
+            location surface 1 12
             item MaterialAssignment; name=Plate steel; material=Steel
             location part 1
             item MaterialAssignment; name=Default Material Assignment; material=Steel

@@ -288,10 +288,10 @@ namespace Melmedex.Modeling.Core
             //Setting up path such that all Dlls are available in the registry path during runtime.
             string installDirectory = GetSpaceClaimDirectory();
 
-            string PATHVariable = Environment.GetEnvironmentVariable("PATH", EnvironmentVariableTarget.Process);
+            string pathVariable = Environment.GetEnvironmentVariable("PATH", EnvironmentVariableTarget.Process);
             // Prepends the SpaceClaim directory to the process PATH so native libraries load from
             // there; each successful initialisation adds it once.
-            Environment.SetEnvironmentVariable("PATH", installDirectory + Path.PathSeparator + PATHVariable, EnvironmentVariableTarget.Process);
+            Environment.SetEnvironmentVariable("PATH", installDirectory + Path.PathSeparator + pathVariable, EnvironmentVariableTarget.Process);
 
             string preferredLanguage = GetPreferredLanguageQuery.InvokeAndWait(context);
             ModelingAPI.InitializeModeling(preferredLanguage, this);

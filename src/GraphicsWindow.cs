@@ -10,7 +10,7 @@ namespace Melmedex.Modeling.Core
     public class GraphicsWindow : GraphicsControl
     {
         private bool _eventsHooked;
-        private IntPtr _childhandle = IntPtr.Zero;
+        private IntPtr _childHandle = IntPtr.Zero;
 
         /// <summary>
         /// Component initialization.
@@ -27,13 +27,13 @@ namespace Melmedex.Modeling.Core
         {
             // Detach the full embedding window
             var handle = SpaceClaim.FullEmbedding.DetachAll(true);
-            _childhandle = handle;
+            _childHandle = handle;
 
             // When DetachAll returns zero, nothing is parented, but Resize below still runs with a
             // zero handle.
-            if (_childhandle != IntPtr.Zero)
+            if (_childHandle != IntPtr.Zero)
             {
-                UnsafeNativeMethods.SetParent(_childhandle, Handle);
+                UnsafeNativeMethods.SetParent(_childHandle, Handle);
             }
 
             Resize(Width, Height);
@@ -82,7 +82,7 @@ namespace Melmedex.Modeling.Core
 
         private void Resize(int width, int height)
         {
-            UnsafeNativeMethods.SetWindowPos(_childhandle, IntPtr.Zero, 0, 0, width, height, (uint)0x0040);
+            UnsafeNativeMethods.SetWindowPos(_childHandle, IntPtr.Zero, 0, 0, width, height, (uint)0x0040);
         }
 
         public void ReleaseResources()

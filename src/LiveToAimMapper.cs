@@ -356,14 +356,14 @@ namespace Melmedex.Modeling.Core
                         }
                         else
                         {
-                            var hfv1 = inputHeatFlux!.Value.WattsPerSquareMeter;
+                            var heatFluxValue = inputHeatFlux!.Value.WattsPerSquareMeter;
                             // A steady fluid heat flux of exactly zero is written as an insulated
                             // wall instead of a 0 W m^-2 flux. A time-dependent flux always stays
                             // a heat flux, even if every entry is zero.
-                            if (hfv1 != 0)
+                            if (heatFluxValue != 0)
                             {
                                 aimLoad.PropertyValues.Add("Energy.Option", "HeatFlux");
-                                aimLoad.PropertyValues.Add("Energy.HeatFlux", $"{hfv1.ToString(CultureInfo.InvariantCulture)} [W m^-2]");
+                                aimLoad.PropertyValues.Add("Energy.HeatFlux", $"{heatFluxValue.ToString(CultureInfo.InvariantCulture)} [W m^-2]");
                             }
                             else
                             {
@@ -542,8 +542,8 @@ namespace Melmedex.Modeling.Core
                         // The angular speed is the length of the rate vector; for example, (0, 0,
                         // 3) rad/s gives "3 [radian s^-1]". The axis components are written as
                         // separate expressions from the same table.
-                        var maxRotationRate = ConvertTimeTableDataToExpressionString<RotatingWallDataWrapper>(timeTableData!, "radian s^-1", x => CalculateMagnitude(x.X.RadiansPerSecond, x.Y.RadiansPerSecond, x.Z.RadiansPerSecond));
-                        aimLoad.PropertyValues.Add("Flow.WallVelocity.MovingWall.AngularSpeed", maxRotationRate);
+                        var angularSpeedExpression = ConvertTimeTableDataToExpressionString<RotatingWallDataWrapper>(timeTableData!, "radian s^-1", x => CalculateMagnitude(x.X.RadiansPerSecond, x.Y.RadiansPerSecond, x.Z.RadiansPerSecond));
+                        aimLoad.PropertyValues.Add("Flow.WallVelocity.MovingWall.AngularSpeed", angularSpeedExpression);
                         aimLoad.PropertyValues.Add("BoundaryReferenceFrame", "ZAxis");
                         var axis1XExpression = ConvertTimeTableDataToExpressionString<RotatingWallDataWrapper>(timeTableData!, "radian s^-1", x => x.X.RadiansPerSecond);
                         aimLoad.PropertyValues.Add("Axis1X", axis1XExpression);
@@ -562,11 +562,11 @@ namespace Melmedex.Modeling.Core
                     }
                     // When the first location is a remote source, its targets replace the location
                     // already converted, and its source point becomes the rotation origin.
-                    var rotationaxisPoint = locationsForItem.FirstOrDefault() as RemoteSourceLocationWrapper;
-                    if (rotationaxisPoint != null)
+                    var rotationAxisPoint = locationsForItem.FirstOrDefault() as RemoteSourceLocationWrapper;
+                    if (rotationAxisPoint != null)
                     {
-                        aimLoad.Location = ConvertLocation(rotationaxisPoint.Targets, physicsRegionAllComponents, modelingAnchor, activeDocument, solutionId);
-                        var rotationAxisSource = rotationaxisPoint.Source;
+                        aimLoad.Location = ConvertLocation(rotationAxisPoint.Targets, physicsRegionAllComponents, modelingAnchor, activeDocument, solutionId);
+                        var rotationAxisSource = rotationAxisPoint.Source;
                         aimLoad.PropertyValues.Add("OriginX", rotationAxisSource.X);
                         aimLoad.PropertyValues.Add("OriginY", rotationAxisSource.Y);
                         aimLoad.PropertyValues.Add("OriginZ", rotationAxisSource.Z);
@@ -588,13 +588,13 @@ namespace Melmedex.Modeling.Core
                     double? swirlInletOriginX = null;
                     double? swirlInletOriginY = null;
                     double? swirlInletOriginZ = null;
-                    bool needsToFindRotationAxisPoint = false;
+                    bool hasRotationAxisPoint = false;
                     // A remote source gives both the origin and the faces. Without one, the origin
                     // falls back to the centroid of the first face.
                     var swirlInletAxisPoint = locationsForItem.FirstOrDefault() as RemoteSourceLocationWrapper;
                     if (swirlInletAxisPoint != null)
                     {
-                        needsToFindRotationAxisPoint = true;
+                        hasRotationAxisPoint = true;
                         var rotationAxisSourceSwirl = swirlInletAxisPoint.Source;
                         swirlInletOriginX = rotationAxisSourceSwirl.X;
                         swirlInletOriginY = rotationAxisSourceSwirl.Y;
@@ -615,7 +615,7 @@ namespace Melmedex.Modeling.Core
                         var topologyQuery = swirlInletModelConfig.ModelTopologyQuery;
                         var swirlInletCentroid = topologyQuery.GetCentroid(swirlInletReference as IWrapTopologicalReference);
 
-                        if (!needsToFindRotationAxisPoint)
+                        if (!hasRotationAxisPoint)
                         {
                             swirlInletOriginX = swirlInletCentroid.X;
                             swirlInletOriginY = swirlInletCentroid.Y;
@@ -689,8 +689,8 @@ namespace Melmedex.Modeling.Core
                         {
                             aimLoad.TypeName = "InitialTemperature";
                             aimLoad.PropertyValues.Add("Magnitude", $"{temperatureValue.ToString(CultureInfo.InvariantCulture)} [C]");
-                            var allFaces = ASimFunctionProviderHelpers.AllBodies(modelingAnchor.GetDataReference());
-                            var applicableLocations = ASimFunctionProviderHelpers.Intersect(physicsRegionAllComponents, allFaces,
+                            var allBodies = ASimFunctionProviderHelpers.AllBodies(modelingAnchor.GetDataReference());
+                            var applicableLocations = ASimFunctionProviderHelpers.Intersect(physicsRegionAllComponents, allBodies,
                                                                   modelingAnchor.GetDataReference());
                             // A non-fluid initial temperature that covers every body in the
                             // physics region may reuse an existing object. Narrower locations
@@ -795,11 +795,11 @@ namespace Melmedex.Modeling.Core
                             var point = onlySingleLocation!.Source;
                             if (point != null)
                             {
-                                var inputDM = item as MassWrapper;
+                                var inputStructuralMass = item as MassWrapper;
                                 aimLoad.TypeName = "StructuralMass";
                                 aimLoad.Parent = PhysicsParent.BoundaryDomain;
                                 aimLoad.PropertyValues.Add("ConnectingLocation", ConvertLocation(onlySingleLocation!.Targets, physicsRegionAllComponents, modelingAnchor, activeDocument, solutionId));
-                                aimLoad.PropertyValues.Add("Mass", $"{inputDM!.Value.Kilograms.ToString(CultureInfo.InvariantCulture)}" + " [kg]");
+                                aimLoad.PropertyValues.Add("Mass", $"{inputStructuralMass!.Value.Kilograms.ToString(CultureInfo.InvariantCulture)}" + " [kg]");
                                 aimLoad.PropertyValues.Add("PointOrigin", new double[] { point!.X, point!.Y, point!.Z });
                             }
                         }
@@ -861,14 +861,14 @@ namespace Melmedex.Modeling.Core
                 }
             }
 
-            var referenceIds = GetTopologyReferencesFromRhLocations(activeDocument, apolloLocations, solutionId);
-            var convertedModelIds = referenceIds.Select(location => location.ReferenceId).ToList();
-            var modelIds = modelingAnchor.ConvertModelManagerIdsToAimIds(convertedModelIds);
-            var uint64IdList = modelIds.Select(x => (ulong)x).ToList();
-            var rangeInternals = LocationSet.CreateLocationSetFromReferenceList(uint64IdList, modelingAnchor.OutputModel) ?? LocationSet.Empty;
+            var topologyReferences = GetTopologyReferencesFromRhLocations(activeDocument, apolloLocations, solutionId);
+            var modelManagerIds = topologyReferences.Select(location => location.ReferenceId).ToList();
+            var aimIds = modelingAnchor.ConvertModelManagerIdsToAimIds(modelManagerIds);
+            var uint64IdList = aimIds.Select(x => (ulong)x).ToList();
+            var itemLocationSet = LocationSet.CreateLocationSetFromReferenceList(uint64IdList, modelingAnchor.OutputModel) ?? LocationSet.Empty;
 
             //get intersection of selection and components
-            return ASimFunctionProviderHelpers.Intersect(rangeInternals, physicsRegionLocationAllComponents,
+            return ASimFunctionProviderHelpers.Intersect(itemLocationSet, physicsRegionLocationAllComponents,
                 modelingAnchor.GetDataReference());
         }
 
@@ -1341,12 +1341,12 @@ namespace Melmedex.Modeling.Core
             {
                 return false;
             }
-            var T = item as ITimeableObjectWrapper;
-            if (T == null)
+            var timedItem = item as ITimeableObjectWrapper;
+            if (timedItem == null)
             {
                 return false;
             }
-            return timeManager.IsInitialCondition(T);
+            return timeManager.IsInitialCondition(timedItem);
         }
         
         /// <summary>

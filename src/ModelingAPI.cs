@@ -461,16 +461,16 @@ namespace Melmedex.Modeling.Core
             // The saved file is a zip archive. It is copied under a fresh GUID name in the temp
             // folder so that extraction never touches or locks the user's file. The copy is
             // removed once extracted, and the extraction directory when it holds no results.
-            string extraDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            var newFileName = extraDir + ".scdoc";
+            string extractionDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            var newFileName = extractionDir + ".scdoc";
             File.Copy(scdocFileName, newFileName);
-            ZipFile.ExtractToDirectory(newFileName, extraDir);
+            ZipFile.ExtractToDirectory(newFileName, extractionDir);
             File.Delete(newFileName);
 
-            string specialResultsDir = Path.Combine(extraDir, "SpaceClaim", "SpecialResults");
+            string specialResultsDir = Path.Combine(extractionDir, "SpaceClaim", "SpecialResults");
             if (!Directory.Exists(specialResultsDir))
             {
-                Directory.Delete(extraDir, true);
+                Directory.Delete(extractionDir, true);
                 return null;
             }
 
@@ -478,7 +478,7 @@ namespace Melmedex.Modeling.Core
             var roadHouseFileName = roadHouseFolderName + ".rh";
             if (!File.Exists(roadHouseFileName))
             {
-                Directory.Delete(extraDir, true);
+                Directory.Delete(extractionDir, true);
                 return null;
             }
 

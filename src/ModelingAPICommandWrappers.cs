@@ -44,20 +44,20 @@ namespace Melmedex.Modeling.Core
         {
             var modelingAnchorReference = (DataReference)arguments["ModelingAnchor"];
             // A reference that does not bind to a Modeling anchor makes the command a no-op.
-            if (!modelingAnchorReference.TryBind<Study.Services.Controls.Modeling.Modeling>(out var portionModelingAnchor))
+            if (!modelingAnchorReference.TryBind<Study.Services.Controls.Modeling.Modeling>(out var modelingAnchor))
             {
                 return;
             }
 
             // Opens the anchor's document from its import file when the anchor has none yet; the
             // id read next comes from that reference.
-            DataReference documentReference = ReloadModelingDocumentIfNecessary(portionModelingAnchor);
+            DataReference documentReference = ReloadModelingDocumentIfNecessary(modelingAnchor);
             var documentId = GetDocumentId(documentReference);
             ModelingAPI.ResyncDocument(documentId);
             // When syncing occurs, the SDM name cache is cleared. Reset unique ID,
             // to ensure that none of the SDM names cause conflicts.
-            portionModelingAnchor.AssignUniqueAssemblyName();
-            portionModelingAnchor.ClearCachedModelState();
+            modelingAnchor.AssignUniqueAssemblyName();
+            modelingAnchor.ClearCachedModelState();
         }
 
         public static void PublishDiscoveryPhysicsDataToModelCommandWrapper(Dictionary<string, object> arguments,
@@ -65,26 +65,26 @@ namespace Melmedex.Modeling.Core
         {
             var modelingAnchorReference = (DataReference)arguments["ModelingAnchor"];
             var publishDataFilePath = (string)arguments["FilePath"];
-            if (!modelingAnchorReference.TryBind<Study.Services.Controls.Modeling.Modeling>(out var portionModelingAnchor))
+            if (!modelingAnchorReference.TryBind<Study.Services.Controls.Modeling.Modeling>(out var modelingAnchor))
             {
                 return;
             }
 
-            ModelingAPI.PublishDiscoveryPhysicsDataToModel(portionModelingAnchor, publishDataFilePath);
+            ModelingAPI.PublishDiscoveryPhysicsDataToModel(modelingAnchor, publishDataFilePath);
         }
 
         public static void DuplicateDocumentCommandWrapper(Dictionary<string, object> arguments,
                                                            DataReference modelingObj)
         {
             var modelingAnchorReference = (DataReference)arguments["ModelingAnchor"];
-            if (!modelingAnchorReference.TryBind<Study.Services.Controls.Modeling.Modeling>(out var portionModelingAnchor))
+            if (!modelingAnchorReference.TryBind<Study.Services.Controls.Modeling.Modeling>(out var modelingAnchor))
             {
                 return;
             }
 
             // Opened first so there is a source document to copy even if the anchor had none
             // loaded.
-            DataReference documentReference = ReloadModelingDocumentIfNecessary(portionModelingAnchor);
+            DataReference documentReference = ReloadModelingDocumentIfNecessary(modelingAnchor);
 
             var filePath = (string)arguments["DuplicatedDocumentFilePath"];
 
@@ -231,9 +231,9 @@ namespace Melmedex.Modeling.Core
                 return;
             }
 
-            var documentObject = (DataReference)arguments["ModelingAnchor"];
+            var modelingAnchorReference = (DataReference)arguments["ModelingAnchor"];
 
-            if (!documentObject.TryBind<Study.Services.Controls.Modeling.Modeling>(out var modelingAnchor))
+            if (!modelingAnchorReference.TryBind<Study.Services.Controls.Modeling.Modeling>(out var modelingAnchor))
             {
                 return;
             }
@@ -257,21 +257,21 @@ namespace Melmedex.Modeling.Core
         public static void ExecuteScriptCommandWrapper(Dictionary<string, object> arguments,
                                                        DataReference modelingObj)
         {
-            var scriptName = (string)arguments["Script"];
-            if (!ModelingAPI.ExecuteScript(scriptName))
+            var script = (string)arguments["Script"];
+            if (!ModelingAPI.ExecuteScript(script))
             {
                 // A false result from the engine becomes a command failure naming the script.
-                throw new CommandFailedException($"ExecuteScript command failed with the argument: {scriptName}");
+                throw new CommandFailedException($"ExecuteScript command failed with the argument: {script}");
             }
         }
 
         public static void UpdateParameters(Dictionary<string, object> arguments,
                                             DataReference modelingObj)
         {
-            var documentObject = (DataReference)arguments["ModelingAnchor"];
+            var modelingAnchorReference = (DataReference)arguments["ModelingAnchor"];
             var statusOutput = (Output<object>)arguments["Status"];
 
-            if (!documentObject.TryBind<Study.Services.Controls.Modeling.Modeling>(out var modelingImport))
+            if (!modelingAnchorReference.TryBind<Study.Services.Controls.Modeling.Modeling>(out var modelingImport))
             {
                 return;
             }
@@ -342,19 +342,19 @@ namespace Melmedex.Modeling.Core
             var modelingAnchorReference = (DataReference)arguments["ModelingAnchor"];
             // FilePath is optional; without it the anchor's import file path is used.
             var filePath = (string)(arguments.ContainsKey("FilePath") ? arguments["FilePath"] : null);
-            if (!modelingAnchorReference.TryBind<Study.Services.Controls.Modeling.Modeling>(out Study.Services.Controls.Modeling.Modeling portionModelingAnchor))
+            if (!modelingAnchorReference.TryBind<Study.Services.Controls.Modeling.Modeling>(out Study.Services.Controls.Modeling.Modeling modelingAnchor))
             {
                 return;
             }
-            ReloadModelingDocumentIfNecessary(portionModelingAnchor, filePath);
+            ReloadModelingDocumentIfNecessary(modelingAnchor, filePath);
         }
 
         // Private Functions
         private static void RemoveDocument(DataReference document, bool deleteFiles)
         {
-            DataContainerReference mereschemaDataContainerReference = document.Container;
+            DataContainerReference containerReference = document.Container;
             DocumentObject documentObject;
-            using (ContainerLockHelper.TakeReadLockIfNecessary(mereschemaDataContainerReference))
+            using (ContainerLockHelper.TakeReadLockIfNecessary(containerReference))
                 {documentObject = document.Bind<DocumentObject>();}
             ModelingAPI.RemoveDocument(documentObject.DocumentId);
 

@@ -28,15 +28,15 @@ namespace Melmedex.Modeling.Core.Commands
     {
       //create the document object
       DataObjectContainer container = context.GetOrCreateContainer();
-      DocumentObject docRef;
+      DocumentObject documentObject;
       using (container.LockForWrites(context))
       {
         // The object is created inside the write lock; the reference is taken after the lock is
         // released.
-        docRef = new DocumentObject("Document", container);
+        documentObject = new DocumentObject("Document", container);
       }
 
-      _docRef = docRef.GetDataReference();
+      _docRef = documentObject.GetDataReference();
       // Exposes the new document as the command's return value; the same reference is also kept
       // for the journal future.
       Document.Set(_docRef);

@@ -37,15 +37,15 @@ namespace Melmedex.Modeling.Core.Commands
     {
       //create the document object
       DataObjectContainer container = context.GetOrCreateContainer();
-      DocumentObject docRef;
+      DocumentObject documentObject;
       using (container.LockForWrites(context))
       {
         // Only a new empty document object is created here; ModelingAnchor and
         // DuplicatedDocumentFilePath are recorded for the journal.
-        docRef = new DocumentObject("Document", container);
+        documentObject = new DocumentObject("Document", container);
       }
 
-      _docRef = docRef.GetDataReference();
+      _docRef = documentObject.GetDataReference();
       // The duplicate's reference becomes the return value and the output handed to the command
       // future.
       DuplicatedDocument.Set(_docRef);

@@ -29,15 +29,15 @@ namespace Melmedex.Modeling.Core.Commands
     {
       //create the document object
       DataObjectContainer container = context.GetOrCreateContainer();
-      DocumentObject docRef;
+      DocumentObject documentObject;
       using (container.LockForWrites(context))
       {
         // Creates the document object under the container's write lock; the file path is only
         // recorded in the arguments.
-        docRef = new DocumentObject("Document", container);
+        documentObject = new DocumentObject("Document", container);
       }
 
-      _docRef = docRef.GetDataReference();
+      _docRef = documentObject.GetDataReference();
       // The new reference is both the returned value and the output stored with the journal
       // future.
       Document.Set(_docRef);

@@ -33,15 +33,15 @@ namespace Melmedex.Modeling.Core.Commands
     {
       //create the document object
       DataObjectContainer container = context.GetOrCreateContainer();
-      DocumentObject docRef;
+      DocumentObject documentObject;
       using (container.LockForWrites(context))
       {
         // A fresh document object is created under the write lock; DocumentToReplace is used only
         // for arguments and file listing here.
-        docRef = new DocumentObject("Document", container);
+        documentObject = new DocumentObject("Document", container);
       }
 
-      _docRef = docRef.GetDataReference();
+      _docRef = documentObject.GetDataReference();
       Document.Set(_docRef);
     }
 

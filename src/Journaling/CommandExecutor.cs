@@ -30,9 +30,9 @@ namespace Melmedex.Modeling.Core.Journaling
             {
                 // Extracting removes the future, so each guid can run at most once; a second event
                 // with the same guid, or an unknown guid, gets null and runs nothing.
-                var fuutre = Addin.Instance.GetCommandRegistrar().GetFutures()
+                var future = Addin.Instance.GetCommandRegistrar().GetFutures()
                     .ExtractFuture(commandGuid);
-                fuutre?.Execute();
+                future?.Execute();
             }
         }
     }

@@ -25,10 +25,10 @@ namespace Melmedex.Modeling.Core.Queries
         public static Output<bool> InvokeAsync(IQueryContext context)
         {
         IsModelingViewActive
-            ____________query
+            query
          = Create();
-Output<bool> IsActive_output = new Output<bool>();____________query.SetIsActive(IsActive_output);
-            context.InvokeAsync(____________query);
+Output<bool> IsActive_output = new Output<bool>();query.SetIsActive(IsActive_output);
+            context.InvokeAsync(query);
             return IsActive_output;
         }
 
@@ -36,11 +36,11 @@ Output<bool> IsActive_output = new Output<bool>();____________query.SetIsActive(
         public static bool InvokeAndWait(IQueryContext context)
         {
         IsModelingViewActive
-            ____________query
+            query
          = Create();
-Output<bool> IsActive_output = new Output<bool>();____________query.SetIsActive(IsActive_output);
+Output<bool> IsActive_output = new Output<bool>();query.SetIsActive(IsActive_output);
             var invokeConfiguration = new InvokeConfiguration { WillBeWaitedFor = true };
-            context.InvokeAsync(invokeConfiguration, ____________query).Wait();
+            context.InvokeAsync(invokeConfiguration, query).Wait();
             return IsActive_output.Get();
         }
 
@@ -48,10 +48,10 @@ Output<bool> IsActive_output = new Output<bool>();____________query.SetIsActive(
         public static Output<bool> InvokeAsync(IQueryContext context, Melmedex.Core.ProgressMonitoring.IProgressMonitor progressMonitor)
         {
         IsModelingViewActive
-            ____________query
+            query
          = Create();
-Output<bool> IsActive_output = new Output<bool>();____________query.SetIsActive(IsActive_output);
-            context.InvokeAsync(progressMonitor, ____________query);
+Output<bool> IsActive_output = new Output<bool>();query.SetIsActive(IsActive_output);
+            context.InvokeAsync(progressMonitor, query);
             return IsActive_output;
         }
 
@@ -59,11 +59,11 @@ Output<bool> IsActive_output = new Output<bool>();____________query.SetIsActive(
         public static bool InvokeAndWait(IQueryContext context, Melmedex.Core.ProgressMonitoring.IProgressMonitor progressMonitor)
         {
         IsModelingViewActive
-            ____________query
+            query
          = Create();
-Output<bool> IsActive_output = new Output<bool>();____________query.SetIsActive(IsActive_output);
+Output<bool> IsActive_output = new Output<bool>();query.SetIsActive(IsActive_output);
             var invokeConfiguration = new InvokeConfiguration { WillBeWaitedFor = true, ProgressMonitor = progressMonitor };
-            context.InvokeAsync(invokeConfiguration, ____________query).Wait();
+            context.InvokeAsync(invokeConfiguration, query).Wait();
             return IsActive_output.Get();
         }
 
@@ -71,10 +71,10 @@ Output<bool> IsActive_output = new Output<bool>();____________query.SetIsActive(
         public static Output<bool> InvokeAsync(IQueryContext context, InvokeConfiguration invokeConfiguration)
         {
         IsModelingViewActive
-            ____________query
+            query
          = Create();
-Output<bool> IsActive_output = new Output<bool>();____________query.SetIsActive(IsActive_output);
-            context.InvokeAsync(invokeConfiguration, ____________query);
+Output<bool> IsActive_output = new Output<bool>();query.SetIsActive(IsActive_output);
+            context.InvokeAsync(invokeConfiguration, query);
             return IsActive_output;
         }
 
@@ -82,12 +82,12 @@ Output<bool> IsActive_output = new Output<bool>();____________query.SetIsActive(
         public static bool InvokeAndWait(IQueryContext context, InvokeConfiguration invokeConfiguration)
         {
         IsModelingViewActive
-            ____________query
+            query
          = Create();
-Output<bool> IsActive_output = new Output<bool>();____________query.SetIsActive(IsActive_output);
+Output<bool> IsActive_output = new Output<bool>();query.SetIsActive(IsActive_output);
             invokeConfiguration = invokeConfiguration.Clone();
             invokeConfiguration.WillBeWaitedFor = true;
-            context.InvokeAsync(invokeConfiguration, ____________query).Wait();
+            context.InvokeAsync(invokeConfiguration, query).Wait();
             return IsActive_output.Get();
         }
 
@@ -95,10 +95,10 @@ Output<bool> IsActive_output = new Output<bool>();____________query.SetIsActive(
         public static Output<bool> InvokeAsync()
         {
         IsModelingViewActive
-            ____________query
+            query
          = Create();
-Output<bool> IsActive_output = new Output<bool>();____________query.SetIsActive(IsActive_output);
-            CurrentContext.AsQueryContext.InvokeAsync(____________query);
+Output<bool> IsActive_output = new Output<bool>();query.SetIsActive(IsActive_output);
+            CurrentContext.AsQueryContext.InvokeAsync(query);
             return IsActive_output;
         }
 
@@ -106,11 +106,11 @@ Output<bool> IsActive_output = new Output<bool>();____________query.SetIsActive(
         public static bool InvokeAndWait()
         {
         IsModelingViewActive
-            ____________query
+            query
          = Create();
-Output<bool> IsActive_output = new Output<bool>();____________query.SetIsActive(IsActive_output);
+Output<bool> IsActive_output = new Output<bool>();query.SetIsActive(IsActive_output);
             var invokeConfiguration = new InvokeConfiguration { WillBeWaitedFor = true };
-            CurrentContext.AsQueryContext.InvokeAsync(invokeConfiguration, ____________query).Wait();
+            CurrentContext.AsQueryContext.InvokeAsync(invokeConfiguration, query).Wait();
             return IsActive_output.Get();
         }
 
@@ -118,10 +118,10 @@ Output<bool> IsActive_output = new Output<bool>();____________query.SetIsActive(
         public static Output<bool> InvokeAsync(InvokeConfiguration invokeConfiguration)
         {
         IsModelingViewActive
-            ____________query
+            query
          = Create();
-Output<bool> IsActive_output = new Output<bool>();____________query.SetIsActive(IsActive_output);
-            CurrentContext.AsQueryContext.InvokeAsync(invokeConfiguration, ____________query);
+Output<bool> IsActive_output = new Output<bool>();query.SetIsActive(IsActive_output);
+            CurrentContext.AsQueryContext.InvokeAsync(invokeConfiguration, query);
             return IsActive_output;
         }
 
@@ -129,12 +129,12 @@ Output<bool> IsActive_output = new Output<bool>();____________query.SetIsActive(
         public static bool InvokeAndWait(InvokeConfiguration invokeConfiguration)
         {
         IsModelingViewActive
-            ____________query
+            query
          = Create();
-Output<bool> IsActive_output = new Output<bool>();____________query.SetIsActive(IsActive_output);
+Output<bool> IsActive_output = new Output<bool>();query.SetIsActive(IsActive_output);
             invokeConfiguration = invokeConfiguration.Clone();
             invokeConfiguration.WillBeWaitedFor = true;
-            CurrentContext.AsQueryContext.InvokeAsync(invokeConfiguration, ____________query).Wait();
+            CurrentContext.AsQueryContext.InvokeAsync(invokeConfiguration, query).Wait();
             return IsActive_output.Get();
         }
 

@@ -8,21 +8,21 @@ namespace Melmedex.Modeling.Core.Queries
     {
         public static Output<bool> InvokeAsync(IQueryContext context)
         {
-        var _____query___ = Create();
+        var query = Create();
         Output<bool>
             IsActive_output 
-         = new Output<bool>();_____query___.SetIsActive(IsActive_output);
-            context.InvokeAsync(Name, _____query___._args);
+         = new Output<bool>();query.SetIsActive(IsActive_output);
+            context.InvokeAsync(Name, query._args);
             return IsActive_output;
         }
 
         public static bool InvokeAndWait(IQueryContext context)
         {
-        var _____query___ = Create();
+        var query = Create();
         Output<bool>
             IsActive_output 
-         = new Output<bool>();_____query___.SetIsActive(IsActive_output);
-            context.InvokeAsync(Name, _____query___._args).Wait();
+         = new Output<bool>();query.SetIsActive(IsActive_output);
+            context.InvokeAsync(Name, query._args).Wait();
             return IsActive_output.Get();
         }
 

@@ -26,8 +26,8 @@ namespace Melmedex.Modeling.Core.Queries
                 // The document id is read through the project by property name, cast to string;
                 // the ModelingAPI call is keyed by this id.
                 string docId = (string)context.Project.GetProperty(DocumentReference, nameof(DesignDocument.DocumentId));
-                IPartManager PartMgrPtr_ = ModelingAPI.GetPartMgrPtr(docId);
-                PartMgrPtr.Set(PartMgrPtr_);
+                IPartManager partManager = ModelingAPI.GetPartMgrPtr(docId);
+                PartMgrPtr.Set(partManager);
             }
         }
     }
@@ -46,8 +46,8 @@ namespace Melmedex.Modeling.Core.Queries
             using (CurrentContext.AsQueryContext.ContainerReadLock(DocumentReference.Container))
             {
                 string docId = (string)context.Project.GetProperty(DocumentReference, nameof(DesignDocument.DocumentId));
-                bool valid_ = ModelingAPI.HasValidModelData(docId);
-                Valid.Set(valid_);
+                bool valid = ModelingAPI.HasValidModelData(docId);
+                Valid.Set(valid);
             }
         }
     }

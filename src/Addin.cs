@@ -227,9 +227,8 @@ namespace Melmedex.Modeling.Core
 
         public void Load(GuiDefineContext context)
         {
-            // The constructor stores itself in a static field, so the local is not needed to keep
-            // it.
-            var viewManager = new ViewManager();
+            // The constructor keeps the instance in a static field.
+            new ViewManager();
         }
 
         /// <summary>

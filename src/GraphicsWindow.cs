@@ -26,8 +26,7 @@ namespace Melmedex.Modeling.Core
         private void AttachFullEmbeddingWindow()
         {
             // Detach the full embedding window
-            var handle = SpaceClaim.FullEmbedding.DetachAll(true);
-            _childHandle = handle;
+            _childHandle = SpaceClaim.FullEmbedding.DetachAll(true);
 
             // When DetachAll returns zero, nothing is parented, but Resize below still runs with a
             // zero handle.
@@ -82,7 +81,7 @@ namespace Melmedex.Modeling.Core
 
         private void Resize(int width, int height)
         {
-            UnsafeNativeMethods.SetWindowPos(_childHandle, IntPtr.Zero, 0, 0, width, height, (uint)0x0040);
+            UnsafeNativeMethods.SetWindowPos(_childHandle, IntPtr.Zero, 0, 0, width, height, 0x0040);
         }
 
         public void ReleaseResources()

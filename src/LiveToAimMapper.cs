@@ -1086,7 +1086,7 @@ namespace Melmedex.Modeling.Core
             {
                 double conductivity = emagProps.Conductivity.SiemensPerMeter;
                 var tempAimBlock1 = new MaterialSetPropertyDTO();
-                tempAimBlock1.Property = state + "." + "IsotropicElectricalConductivity.Value";
+                tempAimBlock1.Property = state + ".IsotropicElectricalConductivity.Value";
                 tempAimBlock1.Value = emagProps.Conductivity.SiemensPerMeter.ToString(CultureInfo.InvariantCulture) + " [S m^-1]";
                 outputList.Add(tempAimBlock1);
 

@@ -498,8 +498,7 @@ namespace Melmedex.Modeling.Core
             // For example, "C:\Temp\abc\SpaceClaim\SpecialResults\database" becomes "C:\Temp\abc",
             // the directory the saved file was extracted into. This depends on the folder shape
             // built by ExtractAndReturnRoadHouseFolder.
-            var tempDirToDelete = roadHouseFolderName.Substring(0, roadHouseFolderName.Length - numCharsToSkip);
-            return tempDirToDelete;
+            return roadHouseFolderName.Substring(0, roadHouseFolderName.Length - numCharsToSkip);
         }
 
         public static void ResyncDocument(string docId)
@@ -854,8 +853,7 @@ namespace Melmedex.Modeling.Core
             var failures = modelingStatus.Failures.Select(x => x.Name);
             var unexpectedResults = modelingStatus.UnexpectedResults.Select(x => x.Name);
             var warnings = modelingStatus.WarningMessages;
-            status = new ModelingParameterUpdateStatus(failures, unexpectedResults, warnings);
-            return status;
+            return new ModelingParameterUpdateStatus(failures, unexpectedResults, warnings);
         }
 
         #region Utility Functions

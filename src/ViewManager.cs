@@ -147,7 +147,7 @@ namespace Melmedex.Modeling.Core
                 };
 
                 // Build the layout.
-                Layout modelingLayout = _workspace.PanesBuilder.CreateNewLayout(ModelingName, modelingPane);
+                _workspace.PanesBuilder.CreateNewLayout(ModelingName, modelingPane);
 
                 // Add tab.
                 TabContext tabContext = tabContextView.Add(modelingTabContext);

@@ -33,8 +33,7 @@ namespace Melmedex.Modeling.Core.Commands
         /// </summary>
         public override IEnumerable<string> GetFilesThatAreGoingToBeModified()
         {
-            var files = ModelingFileHelper.GetAllModelingFiles();
-            return files;
+            return ModelingFileHelper.GetAllModelingFiles();
         }
     }
 }

@@ -59,8 +59,7 @@ namespace Melmedex.Modeling.Core.Commands
     public override ModelingCommandInfo GetModelingCommandInfo()
     {
       CommandWrapper wrapper = ModelingAPICommandWrappers.CreateNewDocumentCommandWrapper;
-      var mci = new ModelingCommandInfo(nameof(CreateDocument), GetType(), wrapper);
-      return mci;
+      return new ModelingCommandInfo(nameof(CreateDocument), GetType(), wrapper);
     }
   }
 }

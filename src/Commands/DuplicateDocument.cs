@@ -76,8 +76,7 @@ namespace Melmedex.Modeling.Core.Commands
     public override ModelingCommandInfo GetModelingCommandInfo()
     {
       CommandWrapper wrapper = ModelingAPICommandWrappers.DuplicateDocumentCommandWrapper;
-      var mci = new ModelingCommandInfo(nameof(DuplicateDocument), GetType(), wrapper);
-      return mci;
+      return new ModelingCommandInfo(nameof(DuplicateDocument), GetType(), wrapper);
     }
   }
 }

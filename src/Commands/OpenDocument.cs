@@ -62,8 +62,7 @@ namespace Melmedex.Modeling.Core.Commands
     public override ModelingCommandInfo GetModelingCommandInfo()
     {
       CommandWrapper wrapper = ModelingAPICommandWrappers.OpenDocumentCommandWrapper;
-      var mci = new ModelingCommandInfo(nameof(OpenDocument), GetType(), wrapper);
-      return mci;
+      return new ModelingCommandInfo(nameof(OpenDocument), GetType(), wrapper);
     }
   }
 }

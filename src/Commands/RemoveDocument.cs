@@ -28,8 +28,7 @@ namespace Melmedex.Modeling.Core.Commands
     public override ModelingCommandInfo GetModelingCommandInfo()
     {
       CommandWrapper wrapper = ModelingAPICommandWrappers.RemoveDocumentCommandWrapper;
-      var mci = new ModelingCommandInfo(nameof(RemoveDocument), GetType(), wrapper);
-      return mci;
+      return new ModelingCommandInfo(nameof(RemoveDocument), GetType(), wrapper);
     }
 
     public override IEnumerable<string> GetFilesThatAreGoingToBeModified()

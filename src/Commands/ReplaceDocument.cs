@@ -66,8 +66,7 @@ namespace Melmedex.Modeling.Core.Commands
     public override ModelingCommandInfo GetModelingCommandInfo()
     {
       CommandWrapper wrapper = ModelingAPICommandWrappers.ReplaceDocumentCommandWrapper;
-      var mci = new ModelingCommandInfo(nameof(ReplaceDocument), GetType(), wrapper);
-      return mci;
+      return new ModelingCommandInfo(nameof(ReplaceDocument), GetType(), wrapper);
     }
 
     public override IEnumerable<string> GetFilesThatAreGoingToBeModified()

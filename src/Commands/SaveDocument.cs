@@ -39,8 +39,7 @@ namespace Melmedex.Modeling.Core.Commands
     public override ModelingCommandInfo GetModelingCommandInfo()
     {
       CommandWrapper wrapper = ModelingAPICommandWrappers.SaveDocumentCommandWrapper;
-      var mci = new ModelingCommandInfo(nameof(SaveDocument), GetType(), wrapper);
-      return mci;
+      return new ModelingCommandInfo(nameof(SaveDocument), GetType(), wrapper);
     }
   }
 }

@@ -35,8 +35,7 @@ namespace Melmedex.Modeling.Core.Commands
     public override ModelingCommandInfo GetModelingCommandInfo()
     {
       CommandWrapper wrapper = ModelingAPICommandWrappers.SetActiveDocumentCommandWrapper;
-      var mci = new ModelingCommandInfo(nameof(SetActiveDocument), GetType(), wrapper);
-      return mci;
+      return new ModelingCommandInfo(nameof(SetActiveDocument), GetType(), wrapper);
     }
   }
 }

@@ -39,7 +39,7 @@ namespace Melmedex.Modeling.Core.Journaling
             {
                 // Each command type needs a public parameterless constructor; types that are not
                 // ModelingCommandBase are skipped.
-                if (Activator.CreateInstance(commandType) is ModelingCommandBase instance && instance!=null)
+                if (Activator.CreateInstance(commandType) is ModelingCommandBase instance)
                 {
                     // Dictionary.Add throws on duplicates, so two commands returning the same
                     // GetCommandName stop construction.

@@ -73,8 +73,8 @@ namespace Melmedex.Modeling.Core.Commands
       // MethodBase.GetCurrentMethod names this method, so the caller string is always the concrete
       // type plus "FireCommandEvent".
       string callerName = string.Format("{0}.{1}", GetType().FullName, MethodBase.GetCurrentMethod().Name);
-      var e = new StandardEvent("ModelingCommand", GetCommandName(), callerName);
-      e.AddData("CommandGuid", _commandGuid.ToString());
+      var e = new StandardEvent(ModelingCommandInfo.ModelingCommandEventName, GetCommandName(), callerName);
+      e.AddData(ModelingCommandInfo.GuidDataString, _commandGuid.ToString());
       // Blocks until subscribers handle the event, so listeners see the command finished before
       // Execute returns.
       context.EventManager.PublishAndWait(e);

@@ -257,7 +257,7 @@ namespace Melmedex.Modeling.Core
         /// </summary>
         internal static void PublishFinishedEditingEvent()
         {
-            CurrentContext.EventManager.PublishAndWait(new StandardEvent("FinishedEditing", "Geometry", "ModelingGraphicsView"));
+            CurrentContext.EventManager.PublishAndWait(new StandardEvent(Constants.EventNames.FinishedEditing, Constants.EventTopics.Geometry, ModelingView.ViewName));
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace Melmedex.Modeling.Core.Events
     public class StartedEditingEvent : StandardEvent
     {
         public StartedEditingEvent(DataReference modelingDataReference)
-            : base("StartedEditing", "Geometry", "ModelingGraphicsView")
+            : base(Constants.EventNames.StartedEditing, Constants.EventTopics.Geometry, ModelingView.ViewName)
         {
             AddData("Entity", modelingDataReference);
         }
